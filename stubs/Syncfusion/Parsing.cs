@@ -94,7 +94,8 @@ namespace Syncfusion.Pdf.Parsing
 
         internal void Apply(AcroFields fields)
         {
-            fields.GenerateAppearances = !_applyDefaultAppearance;
+            // A document without a form has no AcroForm dictionary to take the setting.
+            if (Fields.Count > 0) fields.GenerateAppearances = !_applyDefaultAppearance;
             foreach (PdfField field in Fields) field.Apply(fields);
         }
 

@@ -50,7 +50,7 @@ namespace PDFUtils.Tests
             return output;
         }
 
-        // An A4 form: text field "nom", multi-line "adresse", check box "accord" at (60, 560), radio group "choix"
+        // An A4 form: text field "nom" holding "Valeur initiale", multi-line "adresse", check box "accord" at (60, 560), radio group "choix"
         // whose buttons are centred at (60, 510) and (110, 510); then blank pages up to the count.
         protected string MakeForm(string name, int pages = 1)
         {
@@ -61,7 +61,7 @@ namespace PDFUtils.Tests
                 var writer = PdfWriter.GetInstance(document, stream);
                 document.Open();
                 document.Add(new Paragraph("Formulaire"));
-                writer.AddAnnotation(new TextField(writer, new Rectangle(50, 700, 300, 720), "nom").GetTextField());
+                writer.AddAnnotation(new TextField(writer, new Rectangle(50, 700, 300, 720), "nom") { Text = "Valeur initiale" }.GetTextField());
                 writer.AddAnnotation(new TextField(writer, new Rectangle(50, 600, 300, 680), "adresse") { Options = BaseField.MULTILINE }.GetTextField());
                 writer.AddAnnotation(new RadioCheckField(writer, new Rectangle(50, 550, 70, 570), "accord", "Oui") { CheckType = RadioCheckField.TYPE_SQUARE }.CheckField);
                 PdfFormField choix = PdfFormField.CreateRadioButton(writer, true);
