@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using Xunit;
@@ -28,25 +29,20 @@ namespace PDFUtils.Tests
         protected string Run(params string[] args)
         {
             File.Delete(ErrorFile);
-            var start = new ProcessStartInfo("mono") { WorkingDirectory = Dir, RedirectStandardOutput = true, RedirectStandardInput = true };
-            start.ArgumentList.Add(Exe);
+            return Tool("mono", new[] { Exe }.Concat(args).ToArray());
+        }
+
+        protected static string Errors() => File.Exists(ErrorFile) ? File.ReadAllText(ErrorFile) : "";
+
+        // Runs a program in the working folder, with no input; returns what it printed.
+        protected string Tool(string name, params string[] args)
+        {
+            var start = new ProcessStartInfo(name) { WorkingDirectory = Dir, RedirectStandardOutput = true, RedirectStandardInput = true };
             foreach (string arg in args) start.ArgumentList.Add(arg);
             using var process = Process.Start(start);
             process.StandardInput.Close();
             string output = process.StandardOutput.ReadToEnd();
             Assert.True(process.WaitForExit(120000));
-            return output;
-        }
-
-        protected static string Errors() => File.Exists(ErrorFile) ? File.ReadAllText(ErrorFile) : "";
-
-        protected static string Tool(string name, params string[] args)
-        {
-            var start = new ProcessStartInfo(name) { RedirectStandardOutput = true };
-            foreach (string arg in args) start.ArgumentList.Add(arg);
-            using var process = Process.Start(start);
-            string output = process.StandardOutput.ReadToEnd();
-            process.WaitForExit();
             return output;
         }
 

@@ -12,10 +12,10 @@ namespace PDFUtils.Tests
     {
         private static readonly string Printed = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF");
 
-        private static int Jobs() => Tool("lpstat", "-W", "all", "-o").Split('\n', StringSplitOptions.RemoveEmptyEntries).Length;
+        private int Jobs() => Tool("lpstat", "-W", "all", "-o").Split('\n', StringSplitOptions.RemoveEmptyEntries).Length;
 
         // The page count of the PDF that CUPS-PDF writes after the given time.
-        private static string PrintedPages(DateTime after)
+        private string PrintedPages(DateTime after)
         {
             for (int wait = 0; wait < 60; wait++, Thread.Sleep(500))
             {
