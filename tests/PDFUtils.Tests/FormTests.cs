@@ -29,11 +29,12 @@ namespace PDFUtils.Tests
             Assert.Contains("Jean Dupont", text);
             Assert.Matches(@"12 rue des Lilas *\n *75001 Paris", text);
             Assert.Empty(new PdfReader(result).AcroFields.Fields);
-            Assert.True(Pixel(result, 60, 842 - 560) < 128, "check box drawn checked");
-            Assert.True(Pixel(result, 110, 842 - 510) < 128, "second radio button drawn checked");
-            Assert.True(Pixel(result, 60, 842 - 510) > 128, "first radio button drawn unchecked");
-            Assert.True(Pixel(result, 275 + 60, 775 + 25) < 128, "client signature");
-            Assert.True(Pixel(result, 125 + 60, 775 + 25) < 128, "technician signature");
+            var pixel = RenderPage1(result);
+            Assert.True(pixel(60, 842 - 560) < 128, "check box drawn checked");
+            Assert.True(pixel(110, 842 - 510) < 128, "second radio button drawn checked");
+            Assert.True(pixel(60, 842 - 510) > 128, "first radio button drawn unchecked");
+            Assert.True(pixel(275 + 60, 775 + 25) < 128, "client signature");
+            Assert.True(pixel(125 + 60, 775 + 25) < 128, "technician signature");
         }
 
         [Fact]

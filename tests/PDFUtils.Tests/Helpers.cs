@@ -87,15 +87,15 @@ namespace PDFUtils.Tests
             return InFolder(name);
         }
 
-        // The grey level (0 black, 255 white) at (x, y) points from the top-left of page 1, rendered at 72 dpi.
-        protected int Pixel(string pdf, int x, int y)
+        // Renders page 1 at 72 dpi; gives the grey level (0 black, 255 white) at (x, y) points from its top-left.
+        protected Func<int, int, int> RenderPage1(string pdf)
         {
             Tool("pdftoppm", "-r", "72", "-gray", "-singlefile", "-f", "1", "-l", "1", pdf, InFolder("page"));
             byte[] pgm = File.ReadAllBytes(InFolder("page.pgm"));
             string[] header = System.Text.Encoding.ASCII.GetString(pgm, 0, 20).Split(new[] { ' ', '\n' }, 5);
             int width = int.Parse(header[1]);
             int start = header[0].Length + header[1].Length + header[2].Length + header[3].Length + 4;
-            return pgm[start + y * width + x];
+            return (x, y) => pgm[start + y * width + x];
         }
     }
 }
