@@ -15,15 +15,16 @@ namespace Syncfusion.Pdf.Parsing
     {
         internal readonly string FilePath;
         internal readonly byte[] Bytes;
-        private PdfReader _reader;
 
+        // The file is read into memory once; its form and pages are read here, and each save starts from those bytes.
         public PdfLoadedDocument(string path)
         {
             FilePath = path;
             Bytes = File.ReadAllBytes(path);
-            _reader = new PdfReader(Bytes);
-            Form = new PdfLoadedForm(_reader.AcroFields);
-            Pages = new PdfLoadedPageCollection(_reader.NumberOfPages);
+            var reader = new PdfReader(Bytes);
+            Form = new PdfLoadedForm(reader.AcroFields);
+            Pages = new PdfLoadedPageCollection(reader.NumberOfPages);
+            reader.Close();
         }
 
         public PdfLoadedForm Form { get; }
@@ -48,11 +49,8 @@ namespace Syncfusion.Pdf.Parsing
             }
         }
 
-        public void Close(bool completely)
-        {
-            _reader?.Close();
-            _reader = null;
-        }
+        // Nothing stays open: the document lives in memory.
+        public void Close(bool completely) { }
 
         public void Dispose()
         {
