@@ -28,6 +28,7 @@ namespace PDFUtils
         private static string _cheminSignatureClient;
         private static string _cheminSignatureTechnicien;
         private static string _printerToUse;
+        private static string _workingCopy;
 
         private static PdfLoadedDocument _doc;
         private static PdfLoadedForm _form;
@@ -71,6 +72,7 @@ namespace PDFUtils
                         case "LSFIELD":
                             InitialiserObjets();
                             TesterFichierSource();
+                            TesterFichierDestination();
                             ListerChampsDuPDF();
                             break;
                         case "FILL":
@@ -195,11 +197,12 @@ namespace PDFUtils
             // Page indexes are zero-based, so pages 0 through Count - 1 copy the whole source into
             // a new document. A source with zero pages gives an end index of -1.
             newDocument.ImportPageRange(oldDocument, 0, oldDocument.Pages.Count - 1);
-            // The copy is always written under this relative name in the current working
-            // directory, so each call overwrites the previous one. The caller then reopens this
-            // copy, not the file named on the command line.
-            string destination1 = "sample.pdf";
+            // Each run writes its own temporary copy, deleted when the objects are closed. The
+            // caller then reopens this copy, not the file named on the command line.
+            string destination1 = _workingCopy = Path.GetTempFileName();
             newDocument.Save(destination1);
+            newDocument.Close(true);
+            oldDocument.Close(true);
             return destination1;
         }
 
@@ -216,6 +219,7 @@ namespace PDFUtils
                 _doc.Close(true);
                 _doc.Dispose();
                 _doc = null;
+                File.Delete(_workingCopy);
             }
             _form = null;
             _dicValue = null;
@@ -319,23 +323,31 @@ namespace PDFUtils
         private static void InsererSignature(string pCheminSignature, float pX, float pY)
         {
             var signature = new System.Drawing.Bitmap(pCheminSignature);
-            // White pixels become transparent so the signature does not hide form content under
-            // it. Saving as PNG keeps that transparency when the image is handed to the PDF
-            // bitmap.
-            signature.MakeTransparent(Color.White);
             MemoryStream imageDataStream = new MemoryStream();
-            signature.Save(imageDataStream, System.Drawing.Imaging.ImageFormat.Png);
-            PdfBitmap pdfBitmap = new PdfBitmap(imageDataStream);
-            // D'abord on calcule la nouvelle taille de la signature
-            int reductionTaille = 4;
-            // The drawn size is fixed at one quarter of 480 by 200, that is 120 by 50, whatever
-            // the image's real dimensions.
-            var tailleSignatureActuelle = new System.Drawing.Size(480 / reductionTaille, 200 / reductionTaille);
-            // Maintenant on insère la signature
-            _doc.Pages[0].Graphics.DrawImage(pdfBitmap, new PointF(pX, pY), tailleSignatureActuelle);
-            pdfBitmap.Dispose();
-            imageDataStream.Close();
-            imageDataStream.Dispose();
+            PdfBitmap pdfBitmap = null;
+            try
+            {
+                // White pixels become transparent so the signature does not hide form content under
+                // it. Saving as PNG keeps that transparency when the image is handed to the PDF
+                // bitmap.
+                signature.MakeTransparent(Color.White);
+                signature.Save(imageDataStream, System.Drawing.Imaging.ImageFormat.Png);
+                pdfBitmap = new PdfBitmap(imageDataStream);
+                // D'abord on calcule la nouvelle taille de la signature
+                int reductionTaille = 4;
+                // The drawn size is fixed at one quarter of 480 by 200, that is 120 by 50, whatever
+                // the image's real dimensions.
+                var tailleSignatureActuelle = new System.Drawing.Size(480 / reductionTaille, 200 / reductionTaille);
+                // Maintenant on insère la signature
+                _doc.Pages[0].Graphics.DrawImage(pdfBitmap, new PointF(pX, pY), tailleSignatureActuelle);
+            }
+            finally
+            {
+                if (pdfBitmap != null) pdfBitmap.Dispose();
+                imageDataStream.Close();
+                imageDataStream.Dispose();
+                signature.Dispose();
+            }
         }
 
         // ******************************

@@ -32,6 +32,11 @@ namespace Syncfusion.Pdf
                 copy.Close();
             }
         }
+
+        public void Close(bool completely)
+        {
+            _imports.Clear();
+        }
     }
 
     public class PdfPageBase

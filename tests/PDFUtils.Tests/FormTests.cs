@@ -10,6 +10,8 @@ namespace PDFUtils.Tests
         [Fact]
         public void ListFieldsWritesEachFieldName()
         {
+            File.WriteAllText(InFolder("champs.txt"), "ancien\n");
+
             Run("LSFIELD", MakeForm("form.pdf"), InFolder("champs.txt"), "", "", "", "", "");
 
             string[] names = File.ReadAllLines(InFolder("champs.txt"));

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using iTextSharp.text.pdf;
 using Xunit;
 
 namespace PDFUtils.Tests
@@ -46,7 +45,7 @@ namespace PDFUtils.Tests
         }
 
         [Fact]
-        public void Print2FlattensTheWorkingCopyAndPrintsIt()
+        public void Print2PrintsTheForm()
         {
             DateTime start = DateTime.UtcNow.AddSeconds(-1);
 
@@ -54,8 +53,6 @@ namespace PDFUtils.Tests
 
             Assert.Equal("", Errors());
             Assert.Equal("1", PrintedPages(start));
-            Assert.Empty(new PdfReader(InFolder("sample.pdf")).AcroFields.Fields);
-            Assert.Contains("Valeur initiale", Tool("pdftotext", InFolder("sample.pdf"), "-"));
         }
 
         [Theory]
