@@ -199,11 +199,11 @@ namespace PDFUtils
             newDocument.ImportPageRange(oldDocument, 0, oldDocument.Pages.Count - 1);
             // Each run writes its own temporary copy, deleted when the objects are closed. The
             // caller then reopens this copy, not the file named on the command line.
-            string destination1 = _workingCopy = Path.GetTempFileName();
-            newDocument.Save(destination1);
+            _workingCopy = Path.GetTempFileName();
+            newDocument.Save(_workingCopy);
             newDocument.Close(true);
             oldDocument.Close(true);
-            return destination1;
+            return _workingCopy;
         }
 
         // *************************
